@@ -401,7 +401,7 @@ namespace ColorPhoto {
             int2byte(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
             // The weights sum to 1, so flat areas are unchanged while edges are amplified. The
-            // result can leave the 0–255 range before the byte cast in mask.
+            // result can leave the 0–255 range, so mask clamps it before the byte cast.
             float[] kernel = new float[]{0,-1,0,-1,5,-1,0,-1,0};
             mask(bits, srcBmp.PixelWidth, srcBmp.PixelHeight, kernel);
 
@@ -721,7 +721,7 @@ namespace ColorPhoto {
                         r[4] = T[start + 2];
                         g[4] = T[start + 1];
                         b[4] = T[start];
-                        start -= 8;
+                        start -= 4;
                         r[3] = T[start + 2];
                         g[3] = T[start + 1];
                         b[3] = T[start];
@@ -746,9 +746,9 @@ namespace ColorPhoto {
                         // Moves back from the lower-right neighbour to the centre pixel, one row
                         // up and one pixel left, which is where the result is written.
                         start = start - t - 4;
-                        newbit[start] = (byte)aver_b;
-                        newbit[start + 1] = (byte)aver_g;
-                        newbit[start + 2] = (byte)aver_r;
+                        newbit[start] = (byte)checkRange(aver_b);
+                        newbit[start + 1] = (byte)checkRange(aver_g);
+                        newbit[start + 2] = (byte)checkRange(aver_r);
                     }
                 }
             }
