@@ -294,11 +294,11 @@ namespace ColorPhoto {
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(() => {
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -336,12 +336,12 @@ namespace ColorPhoto {
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(() => {
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -372,12 +372,12 @@ namespace ColorPhoto {
 
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(() => {
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -407,12 +407,12 @@ namespace ColorPhoto {
 
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(() => {
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -442,12 +442,12 @@ namespace ColorPhoto {
 
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(() => {
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -496,12 +496,12 @@ namespace ColorPhoto {
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(()=>{
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
@@ -549,12 +549,12 @@ namespace ColorPhoto {
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(()=>{
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
 
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
