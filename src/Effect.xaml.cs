@@ -118,11 +118,13 @@ namespace ColorPhoto {
             #region in case accepted or rejected
         /// <summary>
         /// Equalization runs on a worker thread so the page stays responsive. The menu is disabled
-        /// so that no second effect writes the same pixel array at the same time.
+        /// so that no second effect writes the same pixel array at the same time, and Accept and
+        /// Reject so that neither acts on a half-done image.
         /// </summary>
         private void btnAuto_Click(object sender, EventArgs e) {
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "This method is being constructed..";
             ARGBThread = new Thread(new ThreadStart(avgPic));
@@ -145,13 +147,14 @@ namespace ColorPhoto {
 
             #region different private events
         /// <summary>
-        /// Each effect handler follows the same pattern: disable Auto and the menu, show a status
-        /// message, then run the effect on a new thread.
+        /// Each effect handler follows the same pattern: disable Auto, the menu, Accept and Reject,
+        /// show a status message, then run the effect on a new thread.
         /// </summary>
         private void gray_Click(object sender, EventArgs e) {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(grayPic));
@@ -163,6 +166,7 @@ namespace ColorPhoto {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(diffPic));
@@ -174,6 +178,7 @@ namespace ColorPhoto {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(softPic));
@@ -184,6 +189,7 @@ namespace ColorPhoto {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(sharpenPic));
@@ -195,6 +201,7 @@ namespace ColorPhoto {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(sophiePic));
@@ -205,6 +212,7 @@ namespace ColorPhoto {
 
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(statuePic));
             ARGBThread.Start();
@@ -213,6 +221,7 @@ namespace ColorPhoto {
         private void comic_Click(object sender, EventArgs e) {
             btnAuto.IsEnabled = false;
             disableMenu();
+            disableBtn();
             textStatus.Text = "I'm Working Hard.....";
             ARGBThread = new Thread(new ThreadStart(comicPic));
             ARGBThread.Start();
