@@ -583,8 +583,14 @@ namespace ColorPhoto {
                 isf.DeleteFile(TempJPEG);
             }
             IsolatedStorageFileStream fileStream = isf.CreateFile(TempJPEG);
-            // Saves at full size, with orientation 0 and JPEG quality 85.
-            App.ModifiedImage.SaveJpeg(fileStream, App.ModifiedImage.PixelWidth, App.ModifiedImage.PixelHeight, 0, 85);
+            // Saves at full size, with orientation 0 and JPEG quality 85. The bitmap belongs to the UI
+            // thread, so it is encoded there while this thread waits.
+            ManualResetEvent encoded = new ManualResetEvent(false);
+            Deployment.Current.Dispatcher.BeginInvoke(()=>{
+                App.ModifiedImage.SaveJpeg(fileStream, App.ModifiedImage.PixelWidth, App.ModifiedImage.PixelHeight, 0, 85);
+                encoded.Set();
+            });
+            encoded.WaitOne();
             fileStream.Close();
 
             fileStream = isf.OpenFile(TempJPEG, FileMode.Open, FileAccess.Read);

@@ -44,8 +44,10 @@ new Thread(() => {
     input.CompleteAdding();
 }) { IsBackground = true }.Start();
 
-// When input ends, the runtime waits for the app's running work, then its last results are shown.
-AppDomain.CurrentDomain.ProcessExit += (s, e) => ui.RunUntil(() => { Show(); return true; }, TimeSpan.FromSeconds(10));
+// When input ends, the UI thread goes on in the background while the runtime waits for the app's
+// running work; then its last results are shown.
+var last = new ManualResetEvent(false);
+AppDomain.CurrentDomain.ProcessExit += (s, e) => { ui.BeginInvoke(() => { Show(); last.Set(); }); last.WaitOne(TimeSpan.FromSeconds(10)); };
 
 app.RootFrame.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
 while (true) {
@@ -64,3 +66,4 @@ while (true) {
         Console.WriteLine(e.Message);
     }
 }
+new Thread(() => ui.RunUntil(() => { Show(); return false; }, TimeSpan.MaxValue)) { IsBackground = true }.Start();
