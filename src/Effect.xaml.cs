@@ -127,7 +127,7 @@ namespace ColorPhoto {
             disableBtn();
 
             textStatus.Text = "This method is being constructed..";
-            ARGBThread = new Thread(new ThreadStart(avgPic));
+            ARGBThread = new Thread(new ThreadStart(equalizePic));
             ARGBThread.Start();
             
         }
@@ -204,7 +204,7 @@ namespace ColorPhoto {
             disableBtn();
 
             textStatus.Text = "I'm Working Hard.....";
-            ARGBThread = new Thread(new ThreadStart(sophiePic));
+            ARGBThread = new Thread(new ThreadStart(sepiaPic));
             ARGBThread.Start();
         }
 
@@ -465,7 +465,7 @@ namespace ColorPhoto {
             });
         }
 
-        private void sophiePic()
+        private void sepiaPic()
         {
             WriteableBitmap srcBmp = App.CapturedImage;
             int[] newbit = App.ModifiedImage.Pixels;
@@ -603,7 +603,7 @@ namespace ColorPhoto {
             });
         }
 
-        private void avgPic()
+        private void equalizePic()
         {
             WriteableBitmap srcBmp = App.CapturedImage;
             int[] newbit = App.ModifiedImage.Pixels;
