@@ -334,10 +334,9 @@ namespace ColorPhoto {
 
             for (int i = 0; i < bits.Length; i += 4)
             {
-                int gray = 0;
                 // Integer average of blue, green and red. For example, (10 + 20 + 40) / 3 = 23, so
                 // all three channels become 23.
-                gray = (bits[i] + bits[i + 1] + bits[i + 2]) / 3;
+                int gray = (bits[i] + bits[i + 1] + bits[i + 2]) / 3;
                 for (int k = 0; k < 3; k++)
                 {
                     bits[i + k] = (byte)gray;
@@ -662,12 +661,9 @@ namespace ColorPhoto {
             // transform never decreases, the order of brightness levels is preserved.
             for (int i = 0; i < bits.Length; i += 4)
             {
-                int tmp = (int)bits[i]; double tmp2 = 255 * transform[tmp];
-                bits[i] = (byte)tmp2;
-                tmp = (int)bits[i + 1]; tmp2 = 255 * transform[tmp];
-                bits[i + 1] = (byte)tmp2;
-                tmp = (int)bits[i + 2]; tmp2 = 255 * transform[tmp];
-                bits[i + 2] = (byte)tmp2;
+                bits[i] = (byte)(255 * transform[bits[i]]);
+                bits[i + 1] = (byte)(255 * transform[bits[i + 1]]);
+                bits[i + 2] = (byte)(255 * transform[bits[i + 2]]);
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
@@ -698,7 +694,7 @@ namespace ColorPhoto {
                 T[i] = newbit[i];
             }
             int t = 4 * width;
-            int start, end;
+            int start;
             float aver_r = 0, aver_g = 0, aver_b = 0;
 
 
@@ -797,22 +793,21 @@ namespace ColorPhoto {
             for (int i = 0; i < count; i++)
             {
                 a = ib[i];
-                bb[i * 4] = (byte)((a));
-                bb[i * 4 + 1] = (byte)((a >> 8));
-                bb[i * 4 + 2] = (byte)((a >> 16));
-                bb[i * 4 + 3] = (byte)((a >> 24));
+                bb[i * 4] = (byte)a;
+                bb[i * 4 + 1] = (byte)(a >> 8);
+                bb[i * 4 + 2] = (byte)(a >> 16);
+                bb[i * 4 + 3] = (byte)(a >> 24);
             }
         }
 
         /// <summary>
-        /// The exact inverse of int2byte. The &amp; 0xff masks keep the sign of the byte from
-        /// spreading into the higher bits.
+        /// The exact inverse of int2byte.
         /// </summary>
         private void byte2int(int[] ib, byte[] bb, int count)
         {
             for (int i = 0; i < count; i++)
             {
-                ib[i] = (bb[i * 4] & 0xff) | ((bb[i * 4 + 1] & 0xff) << 8) | ((bb[i * 4 + 2] & 0xff) << 16) | ((bb[i * 4 + 3] & 0xff) << 24);
+                ib[i] = bb[i * 4] | (bb[i * 4 + 1] << 8) | (bb[i * 4 + 2] << 16) | (bb[i * 4 + 3] << 24);
             }
         }
 
