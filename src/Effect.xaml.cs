@@ -667,12 +667,12 @@ namespace ColorPhoto {
             }
             byte2int(newbit, bits, srcBmp.PixelHeight * srcBmp.PixelWidth);
 
-            btnAuto.IsEnabled = true;
-            doneOnce = true;
-
-            enableBtn();
-            enableMenu();
             Deployment.Current.Dispatcher.BeginInvoke(()=>{
+                btnAuto.IsEnabled = true;
+                doneOnce = true;
+
+                enableBtn();
+                enableMenu();
                 App.ModifiedImage.Invalidate();
                 this.DisplayedImageElement.Source = App.ModifiedImage;
 
